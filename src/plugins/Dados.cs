@@ -8,7 +8,6 @@ using System.Xml.Xsl;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Xml.Xsl;
-using NFSeUtilitarios;
 
 
 
