@@ -86,6 +86,7 @@ namespace plugins
             // sent without waiting for a 100 Continue reply.
             ServicePointManager.Expect100Continue = false;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+            ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
             proxy_sigiss_lorvitix.tcEstruturaDescricaoErros[] erros;
             proxy_sigiss_lorvitix.tcRetornoNota respPlugin = service.GerarNota(req, out erros);
 
@@ -441,6 +442,7 @@ namespace plugins
             service.Url = url;
             ServicePointManager.Expect100Continue = false;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+            ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
             proxy_sigiss_lorvitix.tcEstruturaDescricaoErros[] erros;
             proxy_sigiss_lorvitix.tcRetornoNota respPlugin = service.CancelarNota(req, out erros);
 
