@@ -2,20 +2,14 @@ namespace plugin_tests
 {
     using System.Linq;
     using System.Xml.Linq;
-    using nfsecomum;
-    using plugins;
     using Xunit;
     using static ServidorFixture;
 
     [Collection("SigISS")]
-    public class CancelamentoTests
+    public class CancelamentoTests : ComServidor
     {
-        private readonly ServidorFixture servidor;
-        private readonly IPluginSolucao plugin = new plugin_sigiss_lorvitix();
-
-        public CancelamentoTests(ServidorFixture servidor)
+        public CancelamentoTests(ServidorFixture servidor) : base(servidor)
         {
-            this.servidor = servidor;
         }
 
         private XElement Cancela(string numero)
@@ -28,8 +22,7 @@ namespace plugin_tests
         [Fact]
         public void Cancelamento_aceito_confirma_e_marca_a_nota()
         {
-            string resposta = null;
-            plugin.BeltaroEnviarLoteRps(servidor.Envio(), servidor.SigISS.Url, null, ref resposta);
+            Envia(servidor.Envio());
             var nota = servidor.SigISS.Notas.Last();
 
             XElement confirmacao = Cancela(nota.Numero.ToString()).Descendants(ns + "Confirmacao").Single();

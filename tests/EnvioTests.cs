@@ -3,28 +3,15 @@ namespace plugin_tests
     using System.IO;
     using System.Linq;
     using System.Xml.Linq;
-    using nfsecomum;
     using nfsetipos;
-    using plugins;
     using Xunit;
     using static ServidorFixture;
 
     [Collection("SigISS")]
-    public class EnvioTests
+    public class EnvioTests : ComServidor
     {
-        private readonly ServidorFixture servidor;
-        private readonly IPluginSolucao plugin = new plugin_sigiss_lorvitix();
-
-        public EnvioTests(ServidorFixture servidor)
+        public EnvioTests(ServidorFixture servidor) : base(servidor)
         {
-            this.servidor = servidor;
-        }
-
-        private string Envia(BeltaroEnviarLoteRpsEnvio envio)
-        {
-            string resposta = null;
-            plugin.BeltaroEnviarLoteRps(envio, servidor.SigISS.Url, null, ref resposta);
-            return resposta;
         }
 
         [Fact]

@@ -6,7 +6,9 @@ namespace plugin_tests
     using System.Net.Sockets;
     using System.Xml.Linq;
     using System.Xml.Serialization;
+    using nfsecomum;
     using nfsetipos;
+    using plugins;
     using sigiss_servidor;
     using Xunit;
 
@@ -61,6 +63,27 @@ namespace plugin_tests
             SigISS.Parar();
             Directory.SetCurrentDirectory(anterior);
             Directory.Delete(pasta, true);
+        }
+    }
+
+    /// <summary>
+    /// Base of the tests that call the plug-in, as the host does, against the stand-in.
+    /// </summary>
+    public abstract class ComServidor
+    {
+        protected readonly ServidorFixture servidor;
+        protected readonly IPluginSolucao plugin = new plugin_sigiss_lorvitix();
+
+        protected ComServidor(ServidorFixture servidor)
+        {
+            this.servidor = servidor;
+        }
+
+        protected string Envia(BeltaroEnviarLoteRpsEnvio envio)
+        {
+            string resposta = null;
+            plugin.BeltaroEnviarLoteRps(envio, servidor.SigISS.Url, null, ref resposta);
+            return resposta;
         }
     }
 

@@ -272,9 +272,9 @@ namespace plugins
         public void BeltaroConsultarLoteRps(BeltaroConsultarLoteRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
             Log.WriteLine("plugin_sigiss_lorvitix BeltaroConsultarLoteRps " + VERSAO);
-            // Protocolo is used verbatim, not passed through long.Parse. It only finds the file
-            // when it matches the lot number as stored, without leading zeros.
-            string chave = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item + "." + envio.ConsultarLoteRpsEnvio.Protocolo;
+            // Protocolo is the lot number; like the key that BeltaroEnviarLoteRps writes, it loses
+            // its leading zeros, so "00042" finds "<CpfCnpj>.42".
+            string chave = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item + "." + long.Parse(envio.ConsultarLoteRpsEnvio.Protocolo).ToString();
             Dados dados = CarregaDados(chave);
             // A stored note number of "0" sends the reply to the stored error XML instead of
             // building a note.
@@ -376,9 +376,10 @@ namespace plugins
             {
                 // The stored tcInfNfse text is spliced into a ConsultarNfseFaixaResposta envelope.
                 // Its root is renamed to InfNfse and its own namespace declarations are removed,
-                // so it takes the envelope's default namespace. The replacements only act when the
-                // stored text starts exactly as written here.
-                resposta = @"<?xml version=""1.0""?><ConsultarNfseFaixaResposta xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"" xmlns=""http://www.abrasf.org.br/nfse.xsd""><ListaNfse><CompNfse><Nfse>" + dados.xmlNfse.Replace("<?xml version=\"1.0\"?><tcInfNfse xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">", "<InfNfse>").Replace("</tcInfNfse>", "</InfNfse>").Replace(" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"", "") + "</Nfse></CompNfse></ListaNfse></ConsultarNfseFaixaResposta>";
+                // so it takes the envelope's default namespace. The XML declaration and the root
+                // start tag are matched whatever the order of their attributes: .NET Framework
+                // writes xmlns:xsi first, Mono xmlns:xsd.
+                resposta = @"<?xml version=""1.0""?><ConsultarNfseFaixaResposta xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"" xmlns=""http://www.abrasf.org.br/nfse.xsd""><ListaNfse><CompNfse><Nfse>" + System.Text.RegularExpressions.Regex.Replace(dados.xmlNfse, "^<\\?xml[^>]*\\?><tcInfNfse[^>]*>", "<InfNfse>").Replace("</tcInfNfse>", "</InfNfse>").Replace(" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"", "") + "</Nfse></CompNfse></ListaNfse></ConsultarNfseFaixaResposta>";
             }
             else if (!dados.NumeroNota.Equals("0"))
             {
@@ -743,14 +744,13 @@ namespace plugins
             f.WriteLine(long.Parse(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero));
             f.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie);
             f.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo);
-            // In a custom format "/" is the current culture's date separator, while CarregaDados
-            // parses with the invariant "/". Writing and reading therefore only agree when the
-            // process culture uses "/" as its separator.
-            f.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("dd/MM/yyyy HH:mm:ss"));
+            // Both dates are written with the invariant culture, whose "/" CarregaDados parses,
+            // whatever the process culture's date separator.
+            f.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
             f.WriteLine(respPlugin.Nota);
             f.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos.ToString());
             f.WriteLine(respPlugin.autenticidade);
-            f.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
+            f.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
             // An empty line is still written when there is no NFS-e XML, so the error reply always
             // sits on the tenth line.
             if (xmlNfse != null) f.WriteLine(xmlNfse); else f.WriteLine("");
