@@ -64,11 +64,14 @@ namespace plugin_tests
             Rps(isento).Tomador.IdentificacaoTomador.CpfCnpj = new tcCpfCnpj { Item = "12345678909", ItemElementName = ItemChoiceType.CPF };
             BeltaroEnviarLoteRpsEnvio semTomador = servidor.Envio();
             Rps(semTomador).Tomador = null;
+            BeltaroEnviarLoteRpsEnvio semIdentificacao = servidor.Envio();
+            Rps(semIdentificacao).Tomador.IdentificacaoTomador = null;
 
-            var casos = new[] { retido, local, isento, semTomador };
+            var casos = new[] { retido, local, isento, semTomador, semIdentificacao };
             var recebidas = casos.Select(envio => { Envia(envio); return servidor.SigISS.Notas.Last().Campos; }).ToList();
-            Assert.Equal(new[] { "tt", "tp", "nt", "tt" }, recebidas.Select(c => c["situacao"]));
-            Assert.Equal(new[] { "4", "3", "2", "1" }, recebidas.Select(c => c["tomador_tipo"]));
+            Assert.Equal(new[] { "tt", "tp", "nt", "tt", "tt" }, recebidas.Select(c => c["situacao"]));
+            Assert.Equal(new[] { "4", "3", "2", "1", "0" }, recebidas.Select(c => c["tomador_tipo"]));
+            Assert.Equal(Rps(semIdentificacao).Tomador.RazaoSocial, recebidas[4]["tomador_razao"]);
             Assert.Equal("850,00", recebidas[0]["valor"]);
             Assert.Equal("850,00", recebidas[0]["base"]);
             Assert.Equal("50,00", recebidas[0]["retencao_iss"]);

@@ -548,7 +548,7 @@ namespace plugins
 
             if (orig_infDeclPresServ.Tomador != null)        // tem TOMADOR
             {
-                proxy_tcDescricaoRps.tomador_im = orig_infDeclPresServ.Tomador.IdentificacaoTomador.InscricaoMunicipal;
+                proxy_tcDescricaoRps.tomador_im = orig_infDeclPresServ.Tomador.IdentificacaoTomador?.InscricaoMunicipal;
                 // identificação
 
                 if (orig_infDeclPresServ.Tomador.IdentificacaoTomador != null)
