@@ -2,12 +2,10 @@ using System;
 
 using System.Web.Services;
 using System.Web;
-using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml.Xsl;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using System.Xml.Xsl;
 
 
 
