@@ -75,8 +75,7 @@ namespace plugins
             b = System.Text.Encoding.UTF8.GetBytes(input);
             strm.Write(b, 0, b.Length);
             strm.Seek(0, SeekOrigin.Begin);
-            XmlSerializer xml2 = new XmlSerializer(typeof(proxy_sigiss_lorvitix.tcDescricaoRps));
-            req = (proxy_sigiss_lorvitix.tcDescricaoRps)xml2.Deserialize(strm);
+            req = (proxy_sigiss_lorvitix.tcDescricaoRps)xml.Deserialize(strm);
 
             // Envia o XML do envio
             proxy_sigiss_lorvitix.WebServiceSigISS service = new proxy_sigiss_lorvitix.WebServiceSigISS();
@@ -300,8 +299,8 @@ namespace plugins
                 // again.
                 ListaNfse.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo = (sbyte)Int32.Parse(dados.tipo);
                 // These two flags are not kept in the file and are set to the fixed value 2.
-                ListaNfse.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.OptanteSimplesNacional = (sbyte)2;
-                ListaNfse.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IncentivoFiscal = (sbyte)2;
+                ListaNfse.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.OptanteSimplesNacional = 2;
+                ListaNfse.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IncentivoFiscal = 2;
                 ListaNfse.CompNfse[0].Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.DataEmissao = dados.EmissaoRps;
 
                 respConsultaLote.Item = ListaNfse;
@@ -341,8 +340,8 @@ namespace plugins
                 ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = dados.NumeroRps;
                 ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie = dados.serie;
                 ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo = (sbyte)Int32.Parse(dados.tipo);
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.OptanteSimplesNacional = (sbyte)2;
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IncentivoFiscal = (sbyte)2;
+                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.OptanteSimplesNacional = 2;
+                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IncentivoFiscal = 2;
                 ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.DataEmissao = dados.EmissaoRps;
 
                 respConsultaNfseRps.Item = ListaNfse;
@@ -397,8 +396,8 @@ namespace plugins
                 ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = dados.NumeroRps;
                 ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie = dados.serie;
                 ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo = (sbyte)Int32.Parse(dados.tipo);
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.OptanteSimplesNacional = (sbyte)2;
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IncentivoFiscal = (sbyte)2;
+                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.OptanteSimplesNacional = 2;
+                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IncentivoFiscal = 2;
                 ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.DataEmissao = dados.EmissaoRps;
 
                 respConsultaNfse.Item = ListaNfse;
@@ -435,8 +434,7 @@ namespace plugins
             b = System.Text.Encoding.UTF8.GetBytes(input);
             strm.Write(b, 0, b.Length);
             strm.Seek(0, SeekOrigin.Begin);
-            XmlSerializer xml2 = new XmlSerializer(typeof(proxy_sigiss_lorvitix.tcDadosCancelaNota));
-            req = (proxy_sigiss_lorvitix.tcDadosCancelaNota)xml2.Deserialize(strm);
+            req = (proxy_sigiss_lorvitix.tcDadosCancelaNota)xml.Deserialize(strm);
 
             // Envia o XML do envio
             proxy_sigiss_lorvitix.WebServiceSigISS service = new proxy_sigiss_lorvitix.WebServiceSigISS();
