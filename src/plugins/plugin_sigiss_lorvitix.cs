@@ -327,24 +327,24 @@ namespace plugins
             if (!dados.NumeroNota.Equals("0"))
             {
                 ConsultarNfseRpsResposta respConsultaNfseRps = new ConsultarNfseRpsResposta();
-                tcCompNfse ListaNfse = new tcCompNfse();
-                ListaNfse.Nfse = new tcNfse();
-                ListaNfse.Nfse.InfNfse = new tcInfNfse();
-                ListaNfse.Nfse.InfNfse.Numero = dados.NumeroNota;
-                ListaNfse.Nfse.InfNfse.CodigoVerificacao = dados.autenticacao;
-                ListaNfse.Nfse.InfNfse.DataEmissao = dados.EmissaoNota;
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico = new tcDeclaracaoPrestacaoServico();
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico = new tcInfDeclaracaoPrestacaoServico();
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps = new tcInfRps();
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps = new tcIdentificacaoRps();
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = dados.NumeroRps;
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie = dados.serie;
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo = (sbyte)Int32.Parse(dados.tipo);
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.OptanteSimplesNacional = 2;
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IncentivoFiscal = 2;
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.DataEmissao = dados.EmissaoRps;
+                tcCompNfse CompNfse = new tcCompNfse();
+                CompNfse.Nfse = new tcNfse();
+                CompNfse.Nfse.InfNfse = new tcInfNfse();
+                CompNfse.Nfse.InfNfse.Numero = dados.NumeroNota;
+                CompNfse.Nfse.InfNfse.CodigoVerificacao = dados.autenticacao;
+                CompNfse.Nfse.InfNfse.DataEmissao = dados.EmissaoNota;
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico = new tcDeclaracaoPrestacaoServico();
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico = new tcInfDeclaracaoPrestacaoServico();
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps = new tcInfRps();
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps = new tcIdentificacaoRps();
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = dados.NumeroRps;
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie = dados.serie;
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo = (sbyte)Int32.Parse(dados.tipo);
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.OptanteSimplesNacional = 2;
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IncentivoFiscal = 2;
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.DataEmissao = dados.EmissaoRps;
 
-                respConsultaNfseRps.Item = ListaNfse;
+                respConsultaNfseRps.Item = CompNfse;
                 MemoryStream strm = new MemoryStream(512000);
                 XmlSerializer xml = new XmlSerializer(typeof(ConsultarNfseRpsResposta));
                 xml.Serialize(strm, respConsultaNfseRps);
@@ -383,24 +383,24 @@ namespace plugins
             else if (!dados.NumeroNota.Equals("0"))
             {
                 ConsultarNfseFaixaResposta respConsultaNfse = new ConsultarNfseFaixaResposta();
-                tcCompNfse ListaNfse = new tcCompNfse();
-                ListaNfse.Nfse = new tcNfse();
-                ListaNfse.Nfse.InfNfse = new tcInfNfse();
-                ListaNfse.Nfse.InfNfse.Numero = dados.NumeroNota;
-                ListaNfse.Nfse.InfNfse.CodigoVerificacao = dados.autenticacao;
-                ListaNfse.Nfse.InfNfse.DataEmissao = dados.EmissaoNota;
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico = new tcDeclaracaoPrestacaoServico();
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico = new tcInfDeclaracaoPrestacaoServico();
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps = new tcInfRps();
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps = new tcIdentificacaoRps();
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = dados.NumeroRps;
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie = dados.serie;
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo = (sbyte)Int32.Parse(dados.tipo);
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.OptanteSimplesNacional = 2;
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IncentivoFiscal = 2;
-                ListaNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.DataEmissao = dados.EmissaoRps;
+                tcCompNfse CompNfse = new tcCompNfse();
+                CompNfse.Nfse = new tcNfse();
+                CompNfse.Nfse.InfNfse = new tcInfNfse();
+                CompNfse.Nfse.InfNfse.Numero = dados.NumeroNota;
+                CompNfse.Nfse.InfNfse.CodigoVerificacao = dados.autenticacao;
+                CompNfse.Nfse.InfNfse.DataEmissao = dados.EmissaoNota;
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico = new tcDeclaracaoPrestacaoServico();
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico = new tcInfDeclaracaoPrestacaoServico();
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps = new tcInfRps();
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps = new tcIdentificacaoRps();
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero = dados.NumeroRps;
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie = dados.serie;
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo = (sbyte)Int32.Parse(dados.tipo);
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.OptanteSimplesNacional = 2;
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IncentivoFiscal = 2;
+                CompNfse.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.DataEmissao = dados.EmissaoRps;
 
-                respConsultaNfse.Item = ListaNfse;
+                respConsultaNfse.Item = CompNfse;
                 MemoryStream strm = new MemoryStream(512000);
                 XmlSerializer xml = new XmlSerializer(typeof(ConsultarNfseFaixaResposta));
                 xml.Serialize(strm, respConsultaNfse);
