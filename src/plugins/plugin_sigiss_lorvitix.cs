@@ -649,20 +649,20 @@ namespace plugins
 
         public proxy_sigiss_lorvitix.tcDadosCancelaNota ConverteCancelarNfseEnvio(BeltaroCancelarNfseEnvio orig)
         {
-            proxy_sigiss_lorvitix.tcDadosCancelaNota proxy_tcDescricaoRps = new proxy_sigiss_lorvitix.tcDadosCancelaNota();
+            proxy_sigiss_lorvitix.tcDadosCancelaNota proxy_tcDadosCancelaNota = new proxy_sigiss_lorvitix.tcDadosCancelaNota();
 
             // Cancelar Nfse
-            proxy_tcDescricaoRps.ccm = Int32.Parse(orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal);                                              // CCM do prestador
-            proxy_tcDescricaoRps.cnpj = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item;                                                              // CNPJ do prestador
-            proxy_tcDescricaoRps.senha = orig.Credenciais.Senha;                                                                        // senha para emissão da NFS-e
+            proxy_tcDadosCancelaNota.ccm = Int32.Parse(orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal);                                              // CCM do prestador
+            proxy_tcDadosCancelaNota.cnpj = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item;                                                              // CNPJ do prestador
+            proxy_tcDadosCancelaNota.senha = orig.Credenciais.Senha;                                                                        // senha para emissão da NFS-e
             string numeroNfse = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero;
             // Same rule as in BeltaroConsultarNfse: beyond 11 characters the first four are
             // dropped. The rest must parse as an Int32.
             if (numeroNfse.Length > 11)
                 numeroNfse = numeroNfse.Substring(4);
-            proxy_tcDescricaoRps.nota = Int32.Parse(numeroNfse);                                                               // numero da nota
-            proxy_tcDescricaoRps.motivo = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.CodigoCancelamento.ToString();      // motivo do cancelamento
-            return proxy_tcDescricaoRps;
+            proxy_tcDadosCancelaNota.nota = Int32.Parse(numeroNfse);                                                               // numero da nota
+            proxy_tcDadosCancelaNota.motivo = orig.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.CodigoCancelamento.ToString();      // motivo do cancelamento
+            return proxy_tcDadosCancelaNota;
         }
 
         public CancelarNfseResposta ConverteCancelarNfseResposta(BeltaroCancelarNfseEnvio envio, proxy_sigiss_lorvitix.tcRetornoNota orig, proxy_sigiss_lorvitix.tcEstruturaDescricaoErros[] erros)
