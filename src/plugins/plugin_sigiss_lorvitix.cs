@@ -87,12 +87,12 @@ namespace plugins
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
             proxy_sigiss_lorvitix.tcEstruturaDescricaoErros[] erros;
-            proxy_sigiss_lorvitix.tcRetornoNota respPlugin = service.GerarNota(req, out erros);
+            proxy_sigiss_lorvitix.tcRetornoNota respSigISS = service.GerarNota(req, out erros);
 
             // Converte o objeto de retorno para string
             strm = new MemoryStream(512000);
             xml = new XmlSerializer(typeof(proxy_sigiss_lorvitix.tcRetornoNota));
-            xml.Serialize(strm, respPlugin);
+            xml.Serialize(strm, respSigISS);
             strm.Seek(0, SeekOrigin.Begin);
             b = new byte[strm.Length];
             strm.Read(b, 0, (int)strm.Length);
@@ -103,7 +103,7 @@ namespace plugins
             string consultarLote;
             // The host reply is serialized into resposta before any file is written, so a failure
             // while writing files still leaves resposta set.
-            EnviarLoteRpsResposta retorno = this.ConverteEnviarLoteRpsResposta(envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote, respPlugin, erros, out consultarLote);
+            EnviarLoteRpsResposta retorno = this.ConverteEnviarLoteRpsResposta(envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote, respSigISS, erros, out consultarLote);
             strm = new MemoryStream(512000);
             xml = new XmlSerializer(typeof(EnviarLoteRpsResposta));
             xml.Serialize(strm, retorno);
@@ -129,28 +129,28 @@ namespace plugins
             // Any result other than 1 is stored as a failure under both the lot key and the RPS
             // key, each carrying the error reply. On success, three files are written: lot key,
             // RPS key and NFS-e key.
-            if (respPlugin.Resultado != 1)
+            if (respSigISS.Resultado != 1)
             {
-                GravaDados(chave, envio, respPlugin, null, consultarLote);
+                GravaDados(chave, envio, respSigISS, null, consultarLote);
                 // RPS key: document, RPS number without leading zeros, series and type, e.g.
                 // "<CpfCnpj>.17.A.1". BeltaroConsultarNfseRps builds the same format.
                 chave = envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + long.Parse(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero).ToString() + "." + envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie + "." + envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo;
-                GravaDados(chave, envio, respPlugin, null, consultarLote);
+                GravaDados(chave, envio, respSigISS, null, consultarLote);
             }
             else
             {
-                Log.WriteLine("respPlugin.Resultado:" + respPlugin.Resultado);
-                GravaDados(chave, envio, respPlugin, null, null);
+                Log.WriteLine("respSigISS.Resultado:" + respSigISS.Resultado);
+                GravaDados(chave, envio, respSigISS, null, null);
 
                 chave = envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + long.Parse(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero).ToString() + "." + envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie + "." + envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo;
-                GravaDados(chave, envio, respPlugin, null, null);
+                GravaDados(chave, envio, respSigISS, null, null);
 
                 // Criar XML NFS
-                chave = envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + ".nfse" + respPlugin.Nota.ToString();
+                chave = envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + ".nfse" + respSigISS.Nota.ToString();
                 infNfse = new tcInfNfse();
                 infNfse.DeclaracaoPrestacaoServico = envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0];
-                infNfse.Numero = respPlugin.Nota.ToString();
-                infNfse.CodigoVerificacao = respPlugin.autenticidade;
+                infNfse.Numero = respSigISS.Nota.ToString();
+                infNfse.CodigoVerificacao = respSigISS.autenticidade;
                 // The emission date is the local time at which the reply was handled, not a value
                 // returned by the service.
                 infNfse.DataEmissao = DateTime.Now;
@@ -233,7 +233,7 @@ namespace plugins
                 xmlDoc = new XmlDocument();
                 xmlDoc.LoadXml(strInfNfse);
 
-                GravaDados(chave, envio, respPlugin, xmlDoc.OuterXml, null);
+                GravaDados(chave, envio, respSigISS, xmlDoc.OuterXml, null);
             }
 
         }
@@ -443,12 +443,12 @@ namespace plugins
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
             proxy_sigiss_lorvitix.tcEstruturaDescricaoErros[] erros;
-            proxy_sigiss_lorvitix.tcRetornoNota respPlugin = service.CancelarNota(req, out erros);
+            proxy_sigiss_lorvitix.tcRetornoNota respSigISS = service.CancelarNota(req, out erros);
 
             // Converte o objeto de retorno para string
             strm = new MemoryStream(512000);
             xml = new XmlSerializer(typeof(proxy_sigiss_lorvitix.tcRetornoNota));
-            xml.Serialize(strm, respPlugin);
+            xml.Serialize(strm, respSigISS);
             strm.Seek(0, SeekOrigin.Begin);
             b = new byte[strm.Length];
             strm.Read(b, 0, (int)strm.Length);
@@ -456,7 +456,7 @@ namespace plugins
             Log.WriteLine("RESPOSTA\r\n" + input);
 
             // Converte para retorno BELTARO
-            CancelarNfseResposta retorno = this.ConverteCancelarNfseResposta(envio, respPlugin, erros);
+            CancelarNfseResposta retorno = this.ConverteCancelarNfseResposta(envio, respSigISS, erros);
             strm = new MemoryStream(512000);
             xml = new XmlSerializer(typeof(CancelarNfseResposta));
             xml.Serialize(strm, retorno);
@@ -728,10 +728,10 @@ namespace plugins
         /// </summary>
         /// <param name="chave">chave do arquivo</param>
         /// <param name="envio">dados de envio</param>
-        /// <param name="respPlugin">resposta do plugin</param>
+        /// <param name="respSigISS">resposta do SigISS</param>
         /// <param name="xmlNfse">dados do NFS-e para ConsultaNfse</param>
         /// <param name="consultaLoteRpsResposta">resposta da consultaLote, caso ocorra erro</param>
-        private void GravaDados(string chave, BeltaroEnviarLoteRpsEnvio envio, proxy_sigiss_lorvitix.tcRetornoNota respPlugin, string xmlNfse, string consultaLoteRpsResposta)
+        private void GravaDados(string chave, BeltaroEnviarLoteRpsEnvio envio, proxy_sigiss_lorvitix.tcRetornoNota respSigISS, string xmlNfse, string consultaLoteRpsResposta)
         {
             // The record layout is positional and must match CarregaDados line for line: RPS
             // number, series, type, RPS date, note number, service value, authenticity code, write
@@ -745,9 +745,9 @@ namespace plugins
             // Both dates are written with the invariant culture, whose "/" CarregaDados parses,
             // whatever the process culture's date separator.
             f.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
-            f.WriteLine(respPlugin.Nota);
+            f.WriteLine(respSigISS.Nota);
             f.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos.ToString());
-            f.WriteLine(respPlugin.autenticidade);
+            f.WriteLine(respSigISS.autenticidade);
             f.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
             // An empty line is still written when there is no NFS-e XML, so the error reply always
             // sits on the tenth line.
